@@ -11,16 +11,6 @@ namespace ZalsaRia
     /// </summary>
     public partial class DriverTips : Window
     {
-        public bool hasDriver = false;
-        // 可整個對話窗拖曳
-        private void mouseDownForm(object sender, System.Windows.Input.MouseButtonEventArgs e)
-        {
-            if (e.LeftButton == MouseButtonState.Pressed)
-            {
-                this.DragMove();
-            }
-        }
-
         // 按下關閉鈕
         private void closeClick(object sender, RoutedEventArgs e)
         {
@@ -40,12 +30,5 @@ namespace ZalsaRia
             e.Cancel = true;
             this.Hide();
         }
-
-        // 官方網站連結
-        private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
-        {
-            System.Diagnostics.Process.Start(e.Uri.ToString());
-        }
-
     }
 }

@@ -148,15 +148,9 @@ namespace ZalsaRia
         }
 
         /// <summary>
-        /// Minimise and close both hide the window instead of closing it, so the instance can be
-        /// shown again.
+        /// Minimise hides the window instead of closing it, so the instance can be shown again.
         /// </summary>
         private void miniClick(object sender, RoutedEventArgs e)
-        {
-            this.Visibility = Visibility.Hidden;
-        }
-
-        private void closeClick(object sender, RoutedEventArgs e)
         {
             this.Visibility = Visibility.Hidden;
         }
