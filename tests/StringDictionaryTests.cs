@@ -8,6 +8,7 @@ namespace ZalsaRia.Tests
     public class StringDictionaryTests
     {
         static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
+        static readonly XNamespace Wpf = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
 
         static string SrcDir()
         {
@@ -45,6 +46,26 @@ namespace ZalsaRia.Tests
                 foreach (var msg in new[] { "str_readymsg", "str_drvrequiremsg" })
                     Assert.True(Regex.Matches(strings[msg], Regex.Escape(link)).Count == 1,
                         file + ": " + msg + " must hold str_download once");
+            }
+        }
+
+        [Fact]
+        public void DriverLinksNavigateToTheDownloadPage()
+        {
+            var src = SrcDir();
+            var links = new[] { "MainWindow.xaml", "DriverTips.xaml" }
+                .Select(f => XDocument.Load(Path.Combine(src, f)).Descendants(Wpf + "Hyperlink")
+                    .Single(h => (string?)h.Attribute(X + "Name") == "driverlink"))
+                .Append(XDocument.Load(Path.Combine(src, "About.xaml")).Descendants(Wpf + "Label")
+                    .Single(l => (string?)l.Attribute(X + "Name") == "driver")
+                    .Descendants(Wpf + "Hyperlink").Single())
+                .ToList();
+
+            foreach (var link in links)
+            {
+                Assert.Equal("https://www.ixtelin.com/drivers", (string?)link.Attribute("NavigateUri"));
+                Assert.Equal("{DynamicResource str_download}",
+                    (string?)link.Element(Wpf + "Run")?.Attribute("Text"));
             }
         }
     }
