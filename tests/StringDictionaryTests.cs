@@ -10,7 +10,9 @@ namespace ZalsaRia.Tests
         static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
         static readonly XNamespace Wpf = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
 
-        static string SrcDir()
+        static readonly string Src = FindSrc();
+
+        static string FindSrc()
         {
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "src", "GPUSwitcher.csproj")))
@@ -19,7 +21,7 @@ namespace ZalsaRia.Tests
         }
 
         static IEnumerable<string> Matches(string pattern, string glob) =>
-            Directory.GetFiles(SrcDir(), glob)
+            Directory.GetFiles(Src, glob)
                 .SelectMany(f => Regex.Matches(File.ReadAllText(f), pattern).Select(m => m.Groups[1].Value));
 
         [Fact]
@@ -34,7 +36,7 @@ namespace ZalsaRia.Tests
 
             foreach (var file in files)
             {
-                var path = Path.Combine(SrcDir(), file);
+                var path = Path.Combine(Src, file);
                 Assert.True(File.Exists(path), file + " is missing");
                 var strings = XDocument.Load(path).Root!.Elements()
                     .ToDictionary(e => (string)e.Attribute(X + "Key")!, e => e.Value);
@@ -52,11 +54,10 @@ namespace ZalsaRia.Tests
         [Fact]
         public void DriverLinksNavigateToTheDownloadPage()
         {
-            var src = SrcDir();
             var links = new[] { "MainWindow.xaml", "DriverTips.xaml" }
-                .Select(f => XDocument.Load(Path.Combine(src, f)).Descendants(Wpf + "Hyperlink")
+                .Select(f => XDocument.Load(Path.Combine(Src, f)).Descendants(Wpf + "Hyperlink")
                     .Single(h => (string?)h.Attribute(X + "Name") == "driverlink"))
-                .Append(XDocument.Load(Path.Combine(src, "About.xaml")).Descendants(Wpf + "Label")
+                .Append(XDocument.Load(Path.Combine(Src, "About.xaml")).Descendants(Wpf + "Label")
                     .Single(l => (string?)l.Attribute(X + "Name") == "driver")
                     .Descendants(Wpf + "Hyperlink").Single())
                 .ToList();
