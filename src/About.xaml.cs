@@ -119,68 +119,91 @@ namespace ZalsaRia
         /// </summary>
         private Boolean getStartup()
         {
-            Process p = new Process();
-            p.StartInfo.CreateNoWindow = true;
-            p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            p.StartInfo.FileName = "schtasks.exe ";
-            p.StartInfo.Arguments = "/query /FO LIST /V /TN GPUSwitch";
-            p.StartInfo.UseShellExecute = false;
-            p.StartInfo.RedirectStandardOutput = true;
-            p.Start();
-            // Waiting before reading works only while the output fits the pipe buffer; a
-            // single-task listing stays small.
-            p.WaitForExit();
-
-            while (p.StandardOutput.Peek() >= 0)
+            using (Process p = new Process())
             {
-                String l = p.StandardOutput.ReadLine();
-                // for Deu users
-                if (l.Contains("Status der geplanten Aufgabe"))
+                p.StartInfo.CreateNoWindow = true;
+                p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                p.StartInfo.FileName = "schtasks.exe ";
+                p.StartInfo.Arguments = "/query /FO LIST /V /TN GPUSwitch";
+                p.StartInfo.UseShellExecute = false;
+                p.StartInfo.RedirectStandardOutput = true;
+                p.Start();
+                // Waiting before reading works only while the output fits the pipe buffer; a
+                // single-task listing stays small.
+                p.WaitForExit();
+
+                while (p.StandardOutput.Peek() >= 0)
                 {
-                    if(l.Contains("Aktiviert"))
-                        return true;
-                    return false;
-                }
-                // for France users
-                if (l.Contains("Statut de la"))
-                {
-                    if (l.Contains("Activ"))
-                        return true;
-                    return false;
-                }
-                // for Brazil users
-                if (l.Contains("Estado de tarefa agendada"))
-                {
-                    if (l.Contains("Habilitado"))
-                        return true;
-                    return false;
-                }
-                // for Spanish users
-                if (l.Contains("Estado de tarea programada"))
-                {
-                    if (l.Contains("Habilitada"))
-                        return true;
-                    return false;
-                }
-                // for Simplified Chinese users
-                if (l.Contains("计划任务状态"))
-                {
-                    if (l.Contains("已启用"))
-                        return true;
-                    return false;
-                }
-                // for Korean users
-                if (l.Contains("예약된 작업 상태"))
-                {
-                    if (l.Contains("사용 안 함"))
+                    String l = p.StandardOutput.ReadLine();
+                    // for Deu users
+                    if (l.Contains("Status der geplanten Aufgabe"))
+                    {
+                        if(l.Contains("Aktiviert"))
+                            return true;
                         return false;
-                    return true;
-                }
-                if (l.Contains("Scheduled Task State"))
-                {
-                    if (l.Contains("Enabled"))
+                    }
+                    // for France users
+                    if (l.Contains("Statut de la"))
+                    {
+                        if (l.Contains("Activ"))
+                            return true;
+                        return false;
+                    }
+                    // for Brazil users
+                    if (l.Contains("Estado de tarefa agendada"))
+                    {
+                        if (l.Contains("Habilitado"))
+                            return true;
+                        return false;
+                    }
+                    // for Spanish users
+                    if (l.Contains("Estado de tarea programada"))
+                    {
+                        if (l.Contains("Habilitada"))
+                            return true;
+                        return false;
+                    }
+                    // for Simplified Chinese users
+                    if (l.Contains("计划任务状态"))
+                    {
+                        if (l.Contains("已启用"))
+                            return true;
+                        return false;
+                    }
+                    // for Korean users
+                    if (l.Contains("예약된 작업 상태"))
+                    {
+                        if (l.Contains("사용 안 함"))
+                            return false;
                         return true;
-                    return false;
+                    }
+                    // for Japanese users
+                    if (l.Contains("スケジュールされたタスクの状態"))
+                    {
+                        if (l.Contains("有効"))
+                            return true;
+                        return false;
+                    }
+                    // for Russian users
+                    if (l.Contains("Состояние назначенного задания"))
+                    {
+                        if (l.Contains("Включено"))
+                            return true;
+                        return false;
+                    }
+                    // for Traditional Chinese users
+                    if (l.Contains("排程工作狀態"))
+                    {
+                        if (l.Contains("啟用"))
+                            return true;
+                        return false;
+                    }
+                    if (l.Contains("Scheduled Task State"))
+                    {
+                        if (l.Contains("Enabled"))
+                            return true;
+                        return false;
+                    }
                 }
             }
 

@@ -224,9 +224,10 @@ namespace ZalsaRia
             if (ProcessName != null && ProcessName.Length > 1)
             {
                 Myicon.Dispose();
-                // Shutdown is asynchronous, so the rest of this handler still runs once before the
-                // application ends.
+                // Shutdown is asynchronous, so return here keeps the rest of this handler from
+                // running in the second copy.
                 System.Windows.Application.Current.Shutdown();
+                return;
             }
 
             #region 是否勾選Always auto switching
@@ -363,8 +364,9 @@ namespace ZalsaRia
             VGA_internalUMA.errorCode = VGA_internalDIS.errorCode = VGA_externalDIS.errorCode = null;
 
             using (var cimobject = new ManagementClass("Win32_VideoController"))                   // 取得顯卡（UMA or DIS）資訊
+            using (ManagementObjectCollection instances = cimobject.GetInstances())
             {
-                foreach (ManagementObject mo in cimobject.GetInstances())
+                foreach (ManagementObject mo in instances)
                 {
                     string temppnpdeviceid = string.Format("{0}", mo["pnpdeviceid"]);
 
@@ -412,6 +414,7 @@ namespace ZalsaRia
                         // seen name after the card is removed.
                         device2.Content = VGA_externalDIS.name;
                     }
+                    mo.Dispose();
                 }
             }
 
@@ -1762,21 +1765,26 @@ namespace ZalsaRia
         {
             try
             {
-                Process _Process = new Process();
-                _Process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-                // The id is quoted so devcon gets it as one argument; devcon.exe must sit next to
-                // the executable.
-                _Process.StartInfo.Arguments = "disable \"" + devID + "\"";
-                _Process.StartInfo.FileName = System.Windows.Forms.Application.StartupPath + "\\devcon.exe";
-                _Process.Start();
-                // Waits with no timeout, blocking the UI thread until devcon exits.
-                _Process.WaitForExit();
+                using (Process _Process = new Process())
+                {
+                    _Process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+                    // The id is quoted so devcon gets it as one argument; devcon.exe must sit next to
+                    // the executable.
+                    _Process.StartInfo.Arguments = "disable \"" + devID + "\"";
+                    _Process.StartInfo.FileName = System.Windows.Forms.Application.StartupPath + "\\devcon.exe";
+                    _Process.Start();
+                    // Waits with no timeout, blocking the UI thread until devcon exits.
+                    _Process.WaitForExit();
+                }
             }
-            catch
+            catch (Exception ex)
             {
+                // devcon.exe 不存在或無法啟動時通知使用者
+                Myicon.ShowBalloonTip(3000, resStr["app_name"].ToString(), ex.Message, System.Windows.Forms.ToolTipIcon.Error);
+                return false;
             }
-            // Returns true whether or not devcon started or succeeded, and callers ignore the
-            // result.
+            // Returns false only when devcon could not be started; its exit code is not checked,
+            // and callers ignore the result.
             return true;
         }
 
@@ -1785,17 +1793,22 @@ namespace ZalsaRia
         {
             try
             {
-                Process _Process = new Process();
-                _Process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-                _Process.StartInfo.Arguments = "enable \"" + devID + "\"";
-                _Process.StartInfo.FileName = System.Windows.Forms.Application.StartupPath + "\\devcon.exe";
-                _Process.Start();
-                // Waits with no timeout, so a hung devcon freezes the UI thread, the timer and the
-                // tray menu.
-                _Process.WaitForExit();
+                using (Process _Process = new Process())
+                {
+                    _Process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+                    _Process.StartInfo.Arguments = "enable \"" + devID + "\"";
+                    _Process.StartInfo.FileName = System.Windows.Forms.Application.StartupPath + "\\devcon.exe";
+                    _Process.Start();
+                    // Waits with no timeout, so a hung devcon freezes the UI thread, the timer and the
+                    // tray menu.
+                    _Process.WaitForExit();
+                }
             }
-            catch
+            catch (Exception ex)
             {
+                // devcon.exe 不存在或無法啟動時通知使用者
+                Myicon.ShowBalloonTip(3000, resStr["app_name"].ToString(), ex.Message, System.Windows.Forms.ToolTipIcon.Error);
+                return false;
             }
             return true;
         }
