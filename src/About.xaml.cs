@@ -37,7 +37,7 @@ namespace ZalsaRia
                 this.startup.FontSize,
                 Brushes.Black);
 
-            return new Size(formattedText.Width,formattedText.Height).Width;
+            return formattedText.Width;
         }
 
         private void SetLanguageDictionary()
